@@ -39,7 +39,7 @@ namespace Frets
 		protected override void Initialize()
 		{
 			SoundSystem = new Fmod();
-			CurrentGame = new Frets.Game.Game(SoundSystem, @"C:\Program Files\Frets on Fire");
+			CurrentGame = new Frets.Game.Game(SoundSystem, Path.GetDirectoryName(Environment.ExpandEnvironmentVariables(Properties.Settings.Default.FretsDataPath)));
 
 			// Create the game menus
 			Menus = new Menus(CurrentGame);
@@ -56,7 +56,9 @@ namespace Frets
 			optionsMenu.ChildMenus.Add(new Menus.MenuItem(optionsMenu, "Video Options"));
 			optionsMenu.ChildMenus.Add(new Menus.MenuItem(optionsMenu, "Sound Options"));
 
-			Menus.CurrentMenu.ChildMenus.Add(new Menus.MenuItem(Menus.CurrentMenu, "Quit"));
+			Menus.MenuItem menuQuit = new Menus.MenuItem(Menus.CurrentMenu, "Quit");
+			menuQuit.Entered += delegate(object sender, EventArgs e) { Exit(); };
+			Menus.CurrentMenu.ChildMenus.Add(menuQuit);
 			// Start on "Play Game" rather than "Options"
 			Menus.SelectedMenu = Menus.CurrentMenu.ChildMenus[0];
 			
