@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -67,11 +68,11 @@ namespace FretsTests
 		// A format 1 MIDI file of 480 ticks a quarter note, from each track's events in hex
 		public static byte[] Midi(params string[] tracks)
 		{
-			var file = new System.Collections.Generic.List<byte>(Hex("4D 54 68 64 00 00 00 06 00 01 00").Concat(new[] { (byte)tracks.Length, (byte)0x01, (byte)0xE0 }));
+			List<byte> file = new List<byte>(Hex("4D 54 68 64 00 00 00 06 00 01 00 " + tracks.Length.ToString("X2") + " 01 E0"));
 			foreach (string track in tracks)
 			{
 				byte[] events = Hex(track + " 00 FF 2F 00");
-				file.AddRange(Hex("4D 54 72 6B 00 00 00").Concat(new[] { (byte)events.Length }).Concat(events));
+				file.AddRange(Hex("4D 54 72 6B 00 00 00 " + events.Length.ToString("X2")).Concat(events));
 			}
 			return file.ToArray();
 		}
