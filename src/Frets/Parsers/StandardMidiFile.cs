@@ -105,7 +105,12 @@ namespace Frets.Parsers
 					int deltaTime = ReadVariableLength(data, ref position);
 					
 					// A data byte in place of the status byte repeats the last channel message's status
-					byte status = data[position] < 0x80 ? runningStatus : data[position++];
+					byte status = Take(data, ref position, 1)[0];
+					if (status < 0x80)
+					{
+						status = runningStatus;
+						position--;
+					}
 					if (status < 0x80)
 						throw new InvalidDataException("MIDI event without a status byte.");
 					runningStatus = status < 0xF0 ? status : (byte)0;
@@ -114,7 +119,7 @@ namespace Frets.Parsers
 					if (status == 0xFF)
 					{
 						command.Type = TrackEvent.MidiCommand.CommandType.MetaEvent;
-						command.MetaType = (TrackEvent.MidiCommand.MetaCommandType)data[position++];
+						command.MetaType = (TrackEvent.MidiCommand.MetaCommandType)Take(data, ref position, 1)[0];
 						command.Data = Take(data, ref position, ReadVariableLength(data, ref position));
 					} else if (status >= 0xF0) {
 						command.Type = TrackEvent.MidiCommand.CommandType.SystemExclusive;
