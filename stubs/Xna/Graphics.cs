@@ -63,8 +63,11 @@ namespace Microsoft.Xna.Framework.Graphics
 			Canvas.Clear(color.Value);
 		}
 
+		// Draws nothing, but as a device would, takes numVertices vertices from vertexOffset on
 		public void DrawUserIndexedPrimitives<T>(PrimitiveType primitiveType, T[] vertexData, int vertexOffset, int numVertices, short[] indexData, int indexOffset, int primitiveCount)
 		{
+			if (vertexOffset + numVertices > vertexData.Length)
+				throw new ArgumentOutOfRangeException("numVertices");
 		}
 	}
 
@@ -95,13 +98,10 @@ namespace Microsoft.Xna.Framework.Graphics
 		}
 	}
 
-	public struct VertexPositionNormalTexture
-	{
-		public static readonly VertexElement[] VertexElements = new VertexElement[0];
-	}
-
 	public struct VertexPositionTexture
 	{
+		public static readonly VertexElement[] VertexElements = new VertexElement[0];
+
 		public Vector3 Position;
 		public Vector2 TextureCoordinate;
 

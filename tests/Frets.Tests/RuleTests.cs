@@ -51,10 +51,11 @@ namespace FretsTests
 		public void NotesFollowATempoChangeInAnotherTrackAndFoldChordsAndNoteOffs()
 		{
 			// Track 0: a sysex, then 240 beats a minute from tick 960. Track 1: a program change, fret 0
-			// from tick 480 to a note-off at 720, then frets 0 and 1 from 1440 to 1680 in running status.
+			// from tick 480 to a note-off at 720, then frets 0 and 1 from 1440 to 1680 in running status,
+			// then an Easy note-off at 1920.
 			string path = Path.GetTempFileName();
 			File.WriteAllBytes(path, Data.Midi("00 F0 03 43 12 F7 87 40 FF 51 03 03 D0 90",
-				"00 C0 05 83 60 90 60 64 81 70 80 60 00 85 50 90 60 64 00 61 64 81 70 60 00 00 61 00"));
+				"00 C0 05 83 60 90 60 64 81 70 80 60 00 85 50 90 60 64 00 61 64 81 70 60 00 00 61 00 81 70 48 00"));
 
 			Song.Notes.FretEvent[] events = new Song.Notes(path).GetSongFretEvents(Song.Notes.DifficultyModes.Amazing);
 			Assert.Equal(new[] { Song.Notes.HeldFrets.Fret0, Song.Notes.HeldFrets.Fret0 | Song.Notes.HeldFrets.Fret1 }, events.Select(e => e.Frets).ToArray());

@@ -18,7 +18,7 @@ namespace Frets.Game
 		{
 			vertexDeclaration = new VertexDeclaration
 			(
-				graphics.GraphicsDevice, VertexPositionNormalTexture.VertexElements
+				graphics.GraphicsDevice, VertexPositionTexture.VertexElements
 			);
 
 			basicEffect = new BasicEffect(graphics.GraphicsDevice, null);
@@ -82,7 +82,7 @@ namespace Frets.Game
 					PrimitiveType.TriangleList,
 					FretboardPoints,
 					0,
-					6,
+					4,
 					FretboardListIndices,
 					0,
 					2

@@ -283,9 +283,8 @@ namespace Frets.Game
 							if (trackEvent.Command.Type == StandardMidiFile.Track.TrackEvent.MidiCommand.CommandType.NoteOff
 							    || trackEvent.Command.Data[1] == 0)
 							{
-								// A note has been turned off (for now assuming end of solo,
-								// since it overlaps any other notes, assumptions :O)
-								if (fretEvents.Count != 0)
+								// A note of this difficulty has been turned off, ending the last note
+								if (fretEvents.Count != 0 && NoteIsValidForDifficulty(note, difficulty))
 								{
 									FretEvent fretEvent = fretEvents[fretEvents.Count - 1];
 									fretEvent.Duration = tempoAdjust - fretEvent.StartTime;

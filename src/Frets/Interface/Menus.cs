@@ -72,9 +72,9 @@ namespace Frets.Interface
 
             ForegroundBatch.Begin();
 
-            // The origin size/2 centres each string on its point. With a 720-pixel viewport and
-            // three items measuring 40 each, the total is 60 and the items are centred at 330, 350
-            // and 370.
+            // The origin centres each string across and puts its top on its point. With a 720-pixel
+            // viewport and three items measuring 40 each, the total is 60 and the items start at 330,
+            // 350 and 370.
             float currentHeight = (graphics.GraphicsDevice.Viewport.Height - totalHeight) / 2;
 
             foreach (var item in CurrentMenu.ChildMenus)
@@ -84,7 +84,7 @@ namespace Frets.Interface
                 ForegroundBatch.DrawString(MainFont, item.Text, 
                     new Vector2(graphics.GraphicsDevice.Viewport.Width / 2f, currentHeight),
                     item == SelectedMenu ? Color.White : Color.Gray, 
-                    0, size / 2, 0.5f, SpriteEffects.None, 0.5f);
+                    0, new Vector2(size.X / 2, 0), 0.5f, SpriteEffects.None, 0.5f);
 
                 currentHeight += size.Y * 0.5f;
             }
