@@ -10,7 +10,6 @@
 #include <time.h>
 
 enum { OK = 0, ERR_FILE_NOTFOUND = 23 };
-enum { TIMEUNIT_MS = 1, TIMEUNIT_PCM = 2, TIMEUNIT_PCMBYTES = 4 };
 
 typedef struct
 {
@@ -83,14 +82,9 @@ int FMOD_Channel_GetMute(Channel *channel, int *mute)
     return OK;
 }
 
-/* PCM units count 44.1 kHz frames of 16-bit stereo */
+/* The game asks for milliseconds alone */
 int FMOD_Channel_GetPosition(Channel *channel, unsigned *position, unsigned postype)
 {
-    double ms = channel->played + (channel->paused ? 0 : clock_ms() - channel->resumed);
-    if (postype == TIMEUNIT_PCM)
-        ms *= 44.1;
-    else if (postype == TIMEUNIT_PCMBYTES)
-        ms *= 44.1 * 4;
-    *position = (unsigned)ms;
+    *position = (unsigned)(channel->played + (channel->paused ? 0 : clock_ms() - channel->resumed));
     return OK;
 }

@@ -105,11 +105,6 @@ namespace Microsoft.Xna.Framework
 			X = x;
 			Y = y;
 		}
-
-		public static Vector2 operator /(Vector2 value, float divider)
-		{
-			return new Vector2(value.X / divider, value.Y / divider);
-		}
 	}
 
 	public struct Vector3
