@@ -72,14 +72,14 @@ namespace Frets
 			Menus.MenuItem menu = sender as Menus.MenuItem;
 			menu.ChildMenus.Clear();
 
-			foreach (string dir in CurrentGame.GetDirectories((sender as Menus.MenuItem).Tag as string))
+			foreach (string dir in CurrentGame.GetDirectories(menu.Tag as string))
 			{
 				Menus.MenuItem menuDir = new Menus.MenuItem(menu, Path.GetFileName(dir), dir);
 				menu.ChildMenus.Add(menuDir);
 				menuDir.Entered += SongsMenu_Entered;
 			}
 
-			foreach (Song song in CurrentGame.GetSongs((sender as Menus.MenuItem).Tag as string))
+			foreach (Song song in CurrentGame.GetSongs(menu.Tag as string))
 			{
 				Menus.MenuItem menuSong = new Menus.MenuItem(menu, song.Name, song);
 				menu.ChildMenus.Add(menuSong);

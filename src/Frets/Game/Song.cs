@@ -50,7 +50,7 @@ namespace Frets.Game
 				String casetteColour = basicInformation["cassettecolor"];
 				if (casetteColour.StartsWith("#"))
 				{
-					int rgbColour = (int)Convert.ToInt32(casetteColour.Substring(1), 16);
+					int rgbColour = Convert.ToInt32(casetteColour.Substring(1), 16);
 					this.casetteColour = new Color(
 						(byte)(rgbColour >> (2 * 8)),
 						(byte)(rgbColour >> (1 * 8)),
