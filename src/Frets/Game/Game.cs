@@ -355,7 +355,6 @@ namespace Frets.Game
 
 				if (Pick0Pressed && !Pick0WasHeld)
 				{
-					Song.Notes.HeldFrets currentFrets = CurrentHeldFrets;
 					for (int i = 0; i < CurrentSong.FretEvents.Length; ++i)
 					{
 						if (Math.Abs((CurrentSong.FretEvents[i].StartTime - time).TotalMilliseconds) < 100.0)
