@@ -429,13 +429,12 @@ namespace Frets.Game
 		{
 			get
 			{
-				return (Song.Notes.HeldFrets)(
-					(Fret0Pressed ? 1 : 0) |
-					(Fret1Pressed ? 2 : 0) | 
-					(Fret2Pressed ? 4 : 0) | 
-					(Fret3Pressed ? 8 : 0) |
-					(Fret4Pressed ? 16 : 0)
-					);
+				return
+					(Fret0Pressed ? Song.Notes.HeldFrets.Fret0 : Song.Notes.HeldFrets.None) |
+					(Fret1Pressed ? Song.Notes.HeldFrets.Fret1 : Song.Notes.HeldFrets.None) |
+					(Fret2Pressed ? Song.Notes.HeldFrets.Fret2 : Song.Notes.HeldFrets.None) |
+					(Fret3Pressed ? Song.Notes.HeldFrets.Fret3 : Song.Notes.HeldFrets.None) |
+					(Fret4Pressed ? Song.Notes.HeldFrets.Fret4 : Song.Notes.HeldFrets.None);
 			}
 		}
 
